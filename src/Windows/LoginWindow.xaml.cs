@@ -48,10 +48,10 @@ namespace SharePoint.Windows
 
 			// Only a navigation to the local redirect address ends the login; other pages load
 			// normally.
-			if (url.StartsWith("https://localhost:44320/"))
+			if (url.StartsWith("http://localhost/"))
 			{
 				NameValueCollection query = HttpUtility.ParseQueryString(url);
-				AuthorizationCode = query["https://localhost:44320/?code"];
+				AuthorizationCode = query["http://localhost/?code"];
 				Close();
 			}
 		}
