@@ -50,7 +50,7 @@ namespace SharePoint
         public async Task<JToken> GetRootSiteAsync()
         {
             var responseData = await _authenticatedRequestHelper.SendGetRequestAsync(Endpoints.GetRootSiteEndpoint);
-            return JToken.Parse(responseData);
+            return string.IsNullOrEmpty(responseData) ? null : JToken.Parse(responseData);
         }
 
         public async Task<string> GetRootSiteAddressAsync()
