@@ -134,8 +134,10 @@ namespace StandIns
             var method = request.HttpMethod;
             Match match;
 
-            if ((match = Regex.Match(path, "^upload/([^/]+)$")).Success && _sessions.TryGetValue(match.Groups[1].Value, out var session))
+            if ((match = Regex.Match(path, "^upload/([^/]+)$")).Success)
             {
+                if (!_sessions.TryGetValue(match.Groups[1].Value, out var session))
+                    return 404;
                 if (method == "DELETE")
                 {
                     _sessions.Remove(match.Groups[1].Value);
