@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CommonManagedRes;
 using SharePoint.APIHelper;
 using StandIns;
 using TechSmith.ExtensibilityFramework.Plugins;
