@@ -70,9 +70,7 @@ namespace StandIns
         /// </summary>
         public string AddItem(string driveId, string parentId, string name, bool isFolder)
         {
-            var item = new Item { Id = Guid.NewGuid().ToString("N"), Name = name, DriveId = driveId, ParentId = parentId, IsFolder = isFolder, Content = new byte[0] };
-            lock (_lock) _items.Add(item);
-            return item.Id;
+            lock (_lock) return Add(driveId, parentId, name, isFolder, new byte[0]).Id;
         }
 
         /// <summary>
@@ -237,10 +235,15 @@ namespace StandIns
             }
 
             _sessions.Remove(sessionId);
-            var item = new Item { Id = Guid.NewGuid().ToString("N"), Name = session.Name, DriveId = session.DriveId, ParentId = session.ParentId, Content = session.Data.ToArray() };
-            _items.Add(item);
-            body = ToJson(item);
+            body = ToJson(Add(session.DriveId, session.ParentId, session.Name, false, session.Data.ToArray()));
             return 201;
+        }
+
+        private Item Add(string driveId, string parentId, string name, bool isFolder, byte[] content)
+        {
+            var item = new Item { Id = Guid.NewGuid().ToString("N"), Name = name, DriveId = driveId, ParentId = parentId, IsFolder = isFolder, Content = content };
+            _items.Add(item);
+            return item;
         }
 
         private JObject CreateLink(Item item, HttpListenerRequest request)
