@@ -48,7 +48,7 @@ namespace SharePoint
         /// Removing the account can throw when the account was not signed in through the broker.
         /// The local cache file is cleared either way.
         /// </summary>
-        public async void SignOut()
+        public async Task SignOut()
         {
             var accounts = await PublicClientApp.GetAccountsAsync();
             if (accounts.Any())

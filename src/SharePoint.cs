@@ -219,7 +219,7 @@ namespace SharePoint
 
                         // Preferences are reset before the tokens are cleared, so the saved folder
                         // and email from the old account do not carry over.
-                        _authManager.SignOut();
+                        await _authManager.SignOut();
                         loginAgain = true;
                     }
                 }

@@ -37,10 +37,8 @@ namespace SharePoint.Tests
             SignInService.SignIn(_authPath, "megan@example.com");
             Assert.True(await _authManager.SignInAsync());
 
-            _authManager.SignOut();
+            await _authManager.SignOut();
 
-            for (var waited = 0; File.Exists(_authPath) && waited < 100; waited++)
-                await Task.Delay(50);
             Assert.False(File.Exists(_authPath));
             Assert.Empty(await AuthenticationManager.PublicClientApp.GetAccountsAsync());
         }
