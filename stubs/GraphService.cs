@@ -115,6 +115,8 @@ namespace StandIns
                     lock (_lock)
                         status = Answer(context.Request, out body);
                     response.StatusCode = status;
+                    // A reused connection now and then reads as an invalid response under Mono, so each closes.
+                    response.KeepAlive = false;
                     if (body != null)
                     {
                         var bytes = Encoding.UTF8.GetBytes(body.ToString());
