@@ -253,7 +253,7 @@ namespace SharePoint
 
         public async Task<bool> DoesFileExistAsync(string folderId, string parentDriveId, string fileName)
         {
-            var folder = await _authenticatedRequestHelper.SendGetRequestAsync(Endpoints.GetFileByNameEndpoint(folderId, parentDriveId, fileName));
+            var folder = await _authenticatedRequestHelper.SendGetRequestAsync(Endpoints.GetFileByNameEndpoint(folderId, parentDriveId, Uri.EscapeDataString(fileName)));
             // Any non-empty response counts as existing; a failed request reads as absent.
             return !string.IsNullOrEmpty(folder);
         }

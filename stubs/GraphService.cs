@@ -130,7 +130,9 @@ namespace StandIns
         private int Answer(HttpListenerRequest request, out JObject body)
         {
             body = null;
-            var path = Uri.UnescapeDataString(request.Url.AbsolutePath).TrimStart('/');
+            // The path as sent, up to its query or fragment (the Mono client sends a fragment on), as
+            // request.Url under Mono has it unescaped once already.
+            var path = Uri.UnescapeDataString(request.RawUrl.Split('?', '#')[0]).TrimStart('/');
             var method = request.HttpMethod;
             Match match;
 

@@ -27,7 +27,7 @@ namespace SharePoint.Tests
             Graph.AddDrive("d2", "Shared");
             ClipsId = Graph.AddItem("d1", null, "Clips", true);
             Graph.AddItem("d1", null, "Empty", true);
-            Graph.AddItem("d1", null, "notes.txt", false);
+            Graph.AddItem("d1", null, "notes#2.txt", false);
             Graph.AddItem("d1", ClipsId, "2026", true);
             IntroId = Graph.AddItem("d1", ClipsId, "intro.mp4", false);
             Graph.AddUsed("d1", IntroId);
@@ -138,7 +138,7 @@ namespace SharePoint.Tests
 
                 Assert.True(await api.DoesFileExistAsync(_fixture.ClipsId, "d1", "intro.mp4"));
                 Assert.False(await api.DoesFileExistAsync(_fixture.ClipsId, "d1", "outro.mp4"));
-                Assert.True(await api.DoesFileExistAsync("d1", "", "notes.txt"));
+                Assert.True(await api.DoesFileExistAsync("d1", "", "notes#2.txt"));
             }
         }
 
