@@ -106,8 +106,7 @@ namespace SharePoint
             {
                 var data = JObject.Parse(responseData);
                 // Value<string> gives null when "mail" is missing or null.
-                string userPrincipalName = data.Value<string>("mail");
-                return userPrincipalName;
+                return data.Value<string>("mail");
             }
 
             return string.Empty;
@@ -179,16 +178,14 @@ namespace SharePoint
                             // An organization-wide view-only link replaces the item's own webUrl,
                             // which is kept when link creation returns null.
                             url = await CreateReadOnlyLinkAsync(driveId, id, _authenticatedRequestHelper) ?? url;
-                            var results = new OutputResultInfo
+                            return new OutputResultInfo
                             {
                                 Result = OutputResult.Success,
                                 ClipboardData = url,
                                 Message = PluginResources.UploadSuccessful,
                                 OutputLocations = new List<string> { url },
-                                OpenOutputDestinationAction = (new Action(() => System.Diagnostics.Process.Start(new ProcessStartInfo(url) { UseShellExecute = true })))
+                                OpenOutputDestinationAction = () => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true })
                             };
-
-                            return results;
                         }
                     }
                 }
@@ -260,7 +257,7 @@ namespace SharePoint
 
         internal static async Task<string> CreateReadOnlyLinkAsync(string driveId, string itemId, RequestHelper requestHelper)
         {
-            var link = (string)null;
+            string link = null;
 
             // Requests a view-only link visible to anyone in the organization.
             var content = new StringContent("{ \"type\": \"view\", \"scope\": \"organization\" }", Encoding.UTF8, "application/json");

@@ -100,17 +100,13 @@ namespace SharePoint.Utilities
                 baseFolderId = containerId;
             }
             // The colon form addresses a child by path, for example drives/d1/root:/clip.mp4.
-            var endpoint = GetDriveEndpoint(baseFolderId) + "/" + suffix + "/" + fileName;
-
-            return endpoint;
+            return GetDriveEndpoint(baseFolderId) + "/" + suffix + "/" + fileName;
         }
 
         public static string GetCreateUploadSessionEndpoint(string containerId, string parentDriveId, string fileName)
         {
             // The trailing colon ends the path segment before the action name.
-            var endpoint = GetFileByNameEndpoint(containerId, parentDriveId, fileName) + ":/createUploadSession";
-
-            return endpoint;
+            return GetFileByNameEndpoint(containerId, parentDriveId, fileName) + ":/createUploadSession";
         }
     }
 }
