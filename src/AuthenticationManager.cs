@@ -5,6 +5,7 @@ using Microsoft.Identity.Client;
 using Microsoft.Identity.Client.Desktop;
 using PluginCommon.Utils;
 using Routines.Utils;
+using SharePoint.Utilities;
 using TechSmith.ExtensibilityFramework.Plugins;
 using CommonManagedRes;
 
@@ -35,7 +36,7 @@ namespace SharePoint
                 .WithAuthority(AzureCloudInstance.AzurePublic, AadAuthorityAudience.AzureAdMultipleOrgs, true)
                 .WithWindowsDesktopFeatures(new BrokerOptions(BrokerOptions.OperatingSystems.Windows))
                 .WithParentActivityOrWindow(() => _context.GetParentWindowHwnd())
-                .WithRedirectUri("http://localhost")
+                .WithRedirectUri(Constants.RedirectUrl)
                 .Build();
 
             // Persists the token cache to authFilePath so silent sign-in can work across runs. It
@@ -133,7 +134,7 @@ namespace SharePoint
 
         public RequestHelper GetAuthenticatedRequestHelper(IPluginContext pluginContext)
         {
-            var requestHelper = new RequestHelper(pluginContext, string.Format(PluginResources.ErrorConnectingToServerTitle, "SharePoint"));
+            var requestHelper = new RequestHelper(pluginContext, string.Format(PluginResources.ErrorConnectingToServerTitle, Constants.PluginName));
             requestHelper.AuthenticateRequests(AccessToken);
             return requestHelper;
         }

@@ -22,7 +22,7 @@ namespace SharePoint
     {
         public override string Id => "{E2C1FC77-AE27-4E50-A61E-636C478AF6DA}";
 
-        public override string Name => "SharePoint";
+        public override string Name => Utilities.Constants.PluginName;
 
         public override Icon PluginIcon
         {

@@ -38,7 +38,7 @@ namespace SharePoint
         public SharePointApi(IPluginContext pluginContext, AuthenticationManager authManager)
         {
             _authenticatedRequestHelper = authManager.GetAuthenticatedRequestHelper(pluginContext);
-            _requestHelper = new RequestHelper(pluginContext, string.Format(PluginResources.ErrorConnectingToServerTitle, "SharePoint"));
+            _requestHelper = new RequestHelper(pluginContext, string.Format(PluginResources.ErrorConnectingToServerTitle, Constants.PluginName));
         }
 
         public void Dispose()
@@ -266,7 +266,7 @@ namespace SharePoint
             // keeps its fallback URL.
             try
             {
-                var url = "https://graph.microsoft.com/v1.0/drives/" + driveId + "/items/" + itemId + "/createLink";
+                var url = Endpoints.GetItemEndpoint(itemId, driveId) + "/createLink";
 
                 var result = await requestHelper.SendPostRequestAsync(url, content);
 
