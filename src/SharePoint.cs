@@ -92,7 +92,7 @@ namespace SharePoint
             if (!await AuthenticateAsync())
                 return;
 
-            // Parameterless constructor: options only, so no file-name prompt is shown.
+            // The options constructor shows no file-name prompt.
             var vm = new SharePointUploadSettingsVm(_prefManager, SelectFolder);
             var result = vm.ShowDialog(PluginContext.GetParentWindowHwnd());
             if (result)
