@@ -250,9 +250,9 @@ namespace SharePoint
 
         public async Task<bool> DoesFileExistAsync(string folderId, string parentDriveId, string fileName)
         {
-            var folder = await _authenticatedRequestHelper.SendGetRequestAsync(Endpoints.GetFileByNameEndpoint(folderId, parentDriveId, Uri.EscapeDataString(fileName)));
+            var file = await _authenticatedRequestHelper.SendGetRequestAsync(Endpoints.GetFileByNameEndpoint(folderId, parentDriveId, Uri.EscapeDataString(fileName)));
             // Any non-empty response counts as existing; a failed request reads as absent.
-            return !string.IsNullOrEmpty(folder);
+            return !string.IsNullOrEmpty(file);
         }
 
         internal static async Task<string> CreateReadOnlyLinkAsync(string driveId, string itemId, RequestHelper requestHelper)

@@ -15,7 +15,7 @@ namespace SharePoint
         /// construction.
         /// </summary>
         private string _cacheFilePath;
-        private readonly object FileLock = new object();
+        private readonly object _fileLock = new object();
 
         public TokenCacheHelper(string cacheFilePath)
         {
@@ -51,7 +51,7 @@ namespace SharePoint
             if (!VerifyCacheFilePath())
                 return;
 
-            lock (FileLock)
+            lock (_fileLock)
             {
                 try
                 {
@@ -78,7 +78,7 @@ namespace SharePoint
             // only write the cache back when it has changed
             if (args.HasStateChanged)
             {
-                lock (FileLock)
+                lock (_fileLock)
                 {
                     // The cache is encrypted with DPAPI CurrentUser scope, so only the same
                     // Windows account can read it back.

@@ -33,10 +33,10 @@ namespace SharePoint.APIHelper
 
     public List<FileSystemFolderViewModel> GetFullDriveHierarchy()
     {
-      return GetSharepointHierarchyAsync().Result;
+      return GetSharePointHierarchyAsync().Result;
     }
 
-    public async Task<List<FileSystemFolderViewModel>> GetSharepointHierarchyAsync()
+    public async Task<List<FileSystemFolderViewModel>> GetSharePointHierarchyAsync()
     {
       var usedSites = await _api.GetUsedSitesAsync();
       var recentlyUsedCategory = await BuildCategoryFromSitesAsync(PluginResources.SharePoint_RecentlyUsedCategoryTitle, usedSites);
@@ -132,17 +132,17 @@ namespace SharePoint.APIHelper
       drive.OnChildrenLoaded();
     }
 
-    private async Task LoadChildrenOfItemsAsync(SharePointDestination item)
+    private async Task LoadChildrenOfItemAsync(SharePointDestination item)
     {
       item.IsLoadingChildren = true;
       AddLoadingPlaceholder(item);
 
-      var itemsOfDrive = await _api.GetChildrenOfItemAsync(item.Id, item.DriveId);
+      var childrenOfItem = await _api.GetChildrenOfItemAsync(item.Id, item.DriveId);
 
       System.Windows.Application.Current.Dispatcher.Invoke(() => item.Items.Clear());
-      if (itemsOfDrive != null)
+      if (childrenOfItem != null)
       {
-        foreach (var childJson in itemsOfDrive)
+        foreach (var childJson in childrenOfItem)
         {
           AddChildItemToParent(childJson, item);
         }
@@ -202,7 +202,7 @@ namespace SharePoint.APIHelper
       var children = destination.Items.Where(x => x.IsFolderType).OfType<SharePointDestination>().ToList();
       foreach (var child in children)
       {
-        await LoadChildrenOfItemsAsync(child);
+        await LoadChildrenOfItemAsync(child);
       }
     }
 
@@ -294,9 +294,9 @@ namespace SharePoint.APIHelper
       return new SharePointDestination(name, driveResourceId);
     }
 
-    public static SharePointDestination FromDriveToken(JToken listJToken)
+    public static SharePointDestination FromDriveToken(JToken driveJToken)
     {
-      return new SharePointDestination(listJToken.Value<string>("name"), listJToken.Value<string>("id"));
+      return new SharePointDestination(driveJToken.Value<string>("name"), driveJToken.Value<string>("id"));
     }
 
     public static SharePointDestination FromItemToken(JToken json, string driveId, out bool hasChildren)
